@@ -330,7 +330,8 @@ namespace Privenix
         private bool OnConditionDelegateBorrow(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.Trade;
-            return true;
+            // A loan is offered only while _canDoLoan is true.
+            return _canDoLoan;
         }
 
         private void OnConsequenceDelegateBorrow(MenuCallbackArgs args)
@@ -418,8 +419,8 @@ namespace Privenix
         private bool OnConditionDelegateSaldo(MenuCallbackArgs args)
         {
             args.optionLeaveType = LeaveType.Wait;
-            // The balance option is shown only while _canDoLoan is true.
-            return _canDoLoan;
+            // The balance option is always shown, also while loans are blocked.
+            return true;
         }
 
         private void OnConsequenceDelegateLeave(MenuCallbackArgs args)
