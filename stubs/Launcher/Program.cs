@@ -1,6 +1,7 @@
 // Stand-in for the game, not the game: a console launcher that loads the module from its
-// SubModule.xml as the game does, starts or loads a campaign, and plays the game's part through
-// commands typed one per line: menu ID, pick ID, type TEXT, wait N, save, quit.
+// SubModule.xml as the game does, starts a custom battle or starts or loads a campaign, and plays
+// the game's part through commands typed one per line: menu ID, pick ID, type TEXT, wait N, save,
+// quit.
 using System.Reflection;
 using System.Xml.Linq;
 using TaleWorlds.CampaignSystem;
@@ -22,6 +23,17 @@ namespace Launcher
                 var assembly = Assembly.LoadFrom(Path.GetFullPath(Path.Combine(moduleFolder, "bin", "Win64_Shipping_Client", Value(subModule, "DLLName"))));
                 subModules.Add((MBSubModuleBase)Activator.CreateInstance(assembly.GetType(Value(subModule, "SubModuleClassType"), true)));
                 subModules.Last().OnSubModuleLoad();
+            }
+
+            if (saveFile == "--custom-battle")
+            {
+                // A custom battle is a game with no campaign: Campaign.Current stays null.
+                var battle = new Game();
+                subModules.ForEach(x => x.BeginGameStart(battle));
+                subModules.ForEach(x => x.OnGameStart(battle, null));
+                subModules.ForEach(x => x.OnGameInitializationFinished(battle));
+                Console.WriteLine("Custom battle started");
+                return;
             }
 
             var campaign = Campaign.Current = new Campaign();

@@ -88,6 +88,12 @@ namespace Privenix.Tests
         }
 
         [Fact]
+        public void CustomBattleStartsWithoutACampaign()
+        {
+            Assert.Contains("Custom battle started", Run("--custom-battle"));
+        }
+
+        [Fact]
         public void SaldoTellsTheDebtFree()
         {
             Assert.Contains("[Saldo] \"You are debt free\" says ", Run(Save(1000), "menu town", "pick Bank", "pick bank_saldo"));
