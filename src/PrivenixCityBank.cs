@@ -115,11 +115,13 @@ namespace Privenix
         }
 
         /// <summary>
-        /// Flags are only ever cleared here, never set back to true; _canAccessMarket is also reset
-        /// in DoPayback, while _canDoLoan stays false once cleared.
+        /// Sets both flags anew from the unpaid days and the debt, so they open again once these
+        /// fall; _canAccessMarket is also reset in DoPayback.
         /// </summary>
         private void SetBankFlags()
         {
+            _canDoLoan = true;
+            _canAccessMarket = true;
             // Five or more unpaid days block loans; ten or more also block the market.
             if (_daysSinceLastPayment >= 5)
             {
@@ -231,9 +233,9 @@ namespace Privenix
                     if (TradeOnCondition == null)
                     {
                         TradeOnCondition = tradeOption.OnCondition;
-                        Campaign.Current.CurrentMenuContext.Refresh();
                     }
                     tradeOption.OnCondition = NewTradeCondition;
+                    Campaign.Current.CurrentMenuContext.Refresh();
                 }
                 else
                 {
@@ -406,8 +408,8 @@ namespace Privenix
             // Subtraction comes after the ratio check, which needs the old debt and avoids
             // dividing by a smaller value.
             _saldo -= payback;
-            Campaign.Current.CurrentMenuContext.Refresh();
             SetBankFlags();
+            Campaign.Current.CurrentMenuContext.Refresh();
         }
 
         private void OnConsequenceDelegateSaldo(MenuCallbackArgs args)

@@ -80,6 +80,8 @@ namespace Privenix.Tests
             var output = Run(save, "menu town", "pick Bank", "pick bank_repay", "type 201", "type 19", "menu town", "pick Bank", "pick bank_repay", "type 19", "menu town", "save");
             Assert.Contains("Input refused: 201\n", output);
             Assert.Contains("  trade: Trade (disabled:", output.Substring(output.IndexOf("> menu town", output.IndexOf("type 19"))));
+            // Loans, blocked by the overdue days, are offered again as soon as the menu is redrawn.
+            Assert.Contains("> type 19\n[Bank] Bronislaw's National Bank of Krenn\nGold: 962\n  bank_borrow: Take a loan\n", output);
             Assert.Equal(new[] { "time 0", "gold 962", "item bank_account_saldo 162" }, File.ReadAllLines(save));
             Assert.Contains("  trade: Trade\n", Last(output));
 
