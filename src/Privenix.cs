@@ -13,7 +13,7 @@ namespace Privenix
     /// </summary>
     public class Privenix : MBSubModuleBase
     {
-        public CampaignGameStarter gs;
+        public CampaignGameStarter _gameStarter;
 
         public override void OnCampaignStart(Game game, object starterObject)
         {
@@ -41,12 +41,10 @@ namespace Privenix
             // Both menu events are attached on every load as non-serialized listeners, so nothing
             // is written to the save.
             CampaignEvents.BeforeGameMenuOpenedEvent.AddNonSerializedListener(this, PrivenixBeforeGameMenuOpenedEvent);
-            CampaignEvents.GameMenuOpened.AddNonSerializedListener(this, PrivenixBeforeGameMenuOpenedEvent2);
-            // The handler named for daily ticks is attached to the hourly event, so it runs every
-            // campaign hour.
-            Campaign.Current.HourlyTickEvent.AddHandler(PrivenixDailyTickHandler);
-            // gs is null when the initializer object is not a CampaignGameStarter.
-            gs = initializerObject as CampaignGameStarter;
+            CampaignEvents.GameMenuOpened.AddNonSerializedListener(this, PrivenixGameMenuOpenedEvent);
+            Campaign.Current.HourlyTickEvent.AddHandler(PrivenixHourlyTickHandler);
+            // _gameStarter is null when the initializer object is not a CampaignGameStarter.
+            _gameStarter = initializerObject as CampaignGameStarter;
             CampaignEvents.OnBeforeSaveEvent.AddNonSerializedListener(this, BeforeSaveEvent);
         }
 
@@ -54,7 +52,7 @@ namespace Privenix
         {
         }
 
-        private void PrivenixBeforeGameMenuOpenedEvent2(MenuCallbackArgs obj)
+        private void PrivenixGameMenuOpenedEvent(MenuCallbackArgs obj)
         {
         }
 
@@ -77,7 +75,7 @@ namespace Privenix
             base.OnSubModuleLoad();
         }
 
-        private void PrivenixDailyTickHandler(MBCampaignEvent campaignEvent, object[] delegateParams)
+        private void PrivenixHourlyTickHandler(MBCampaignEvent campaignEvent, object[] delegateParams)
         {
         }
     }
