@@ -180,11 +180,9 @@ namespace Privenix
         /// </summary>
         private void CalculateRentEvent()
         {
-            float hourly_time = Campaign.CurrentTime;
-
             // The truncated time is used as an hour count, so the body runs once per 24 of those
             // units.
-            if ((int)hourly_time % 24 == 0 && _saldo > 0)
+            if ((int)Campaign.CurrentTime % 24 == 0 && _saldo > 0)
             {
                 // Every charge, paid or not, adds a day; only a repayment of at least 10% in
                 // DoPayback resets the count.
@@ -253,9 +251,8 @@ namespace Privenix
                     }
                 }
 
-                var bank_menu_option = obj.MenuContext.GameMenu.MenuOptions.Any(x => x.IdString == _bankMenuId);
                 // The Any check keeps repeated openings of the menu from adding duplicate options.
-                if (bank_menu_option == false)
+                if (!obj.MenuContext.GameMenu.MenuOptions.Any(x => x.IdString == _bankMenuId))
                 {
                     // Without a CampaignGameStarter from load, the bank menus are never created.
                     if (_gameStarter != null)
@@ -400,7 +397,7 @@ namespace Privenix
             Campaign.Current.MainParty.Leader.HeroObject.ChangeHeroGold(payback * -1);
             // The ratio uses the debt before subtraction: paying 100 on 1000 is 0.1, which resets
             // the overdue days and reopens the market.
-            if (((double)payback / (double)_saldo) >= 0.1)
+            if (((double)payback / _saldo) >= 0.1)
             {
                 _daysSinceLastPayment = 0;
                 _canAccessMarket = true;
