@@ -116,7 +116,7 @@ namespace Privenix
 
         /// <summary>
         /// Sets both flags anew from the unpaid days and the debt, so they open again once these
-        /// fall; _canAccessMarket is also reset in DoPayback.
+        /// fall.
         /// </summary>
         private void SetBankFlags()
         {
@@ -400,7 +400,6 @@ namespace Privenix
             if (((double)payback / _saldo) >= 0.1)
             {
                 _daysSinceLastPayment = 0;
-                _canAccessMarket = true;
             }
             // Subtraction comes after the ratio check, which needs the old debt and avoids
             // dividing by a smaller value.
